@@ -1,0 +1,7 @@
+namespace Pepe.Logic
+{
+    public class BaselineOnlyPostProcessorConfig
+    {
+        public int QscoreThreshold { get; set; }
+    }
+}

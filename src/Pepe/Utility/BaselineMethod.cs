@@ -1,0 +1,8 @@
+namespace Pepe.Utility
+{
+    public enum BaselineMethod
+    {
+        Wilcox,
+        KS
+    }
+}
