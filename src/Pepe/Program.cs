@@ -76,7 +76,7 @@ namespace Pepe
                         }
                         finally
                         {
-                            if (error && File.Exists(outputVcfFile))
+                            if (error && string.IsNullOrEmpty(options.OutputFolder) && File.Exists(outputVcfFile))
                             {
                                 File.Delete(outputVcfFile);
                             }

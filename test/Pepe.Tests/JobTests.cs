@@ -134,18 +134,20 @@ namespace Pepe.Tests
         }
 
         [Fact]
-        public void FailedFileEndsRunAndLosesItsOutput()
+        public void FailedFileEndsRunAndKeepsItsEarlierOutput()
         {
             using (var folder = new TestFolder())
             {
                 var good = new[] { "a.vcf", "b.vcf" }.Select(n => folder.WriteVcf(n, TestFolder.Call(100, "C", "PASS", "DP=1000", Strong))).ToList();
-                var bad = folder.WriteVcf("c.vcf", TestFolder.Call(100, "C", "PASS", "DP=1000", "0/1:0.2:5,1"));
+                var bad = folder.WriteVcf("c.vcf", TestFolder.Call(100, "C", "PASS", "DP=1000", Strong), TestFolder.Call(101, "C", "PASS", "DP=1000", "0/1:0.2:5,1"));
                 var output = Path.Combine(folder.Root, "out");
+                var earlier = folder.Write("out/c.vcf", "earlier run");
 
                 var error = Assert.ThrowsAny<Exception>(() => Program.Main(new[] { "-vcfFiles", string.Join(",", good) + "," + bad, "-baselineFile", folder.WriteBaseline(100), "-outputFolder", output, "-maxThreads", "2" }));
 
                 Assert.Contains("Unable to parse UMI stats field '5,1'", error.Message);
-                Assert.Equal(new[] { "a.vcf", "b.vcf" }, Directory.GetFiles(output).Select(Path.GetFileName).OrderBy(n => n));
+                Assert.Equal(new[] { "a.vcf", "b.vcf", "c.vcf" }, Directory.GetFiles(output).Select(Path.GetFileName).OrderBy(n => n));
+                Assert.Equal("earlier run", File.ReadAllText(earlier).Trim());
                 Assert.All(good, f => Assert.EndsWith(":20.846", TestFolder.DataLines(Path.Combine(output, Path.GetFileName(f)))[0]));
             }
         }

@@ -12,5 +12,10 @@ namespace Pepe.Interfaces
     public interface IVcfWriter : IDisposable
     {
         void Write(VcfVariant variant);
+
+        /// <summary>
+        /// Marks the output as finished, so that Dispose puts it in place; without it Dispose discards the output
+        /// </summary>
+        void Complete();
     }
 }

@@ -57,6 +57,8 @@ namespace Pepe.Logic
 
                     count++;
                 }
+
+                _writer.Complete();
             }
             finally
             {

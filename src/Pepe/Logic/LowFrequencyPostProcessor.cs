@@ -92,6 +92,8 @@ namespace Pepe.Logic
                     _writer.Write(variant);
                     counter++;
                 }
+
+                _writer.Complete();
             }
             finally
             {

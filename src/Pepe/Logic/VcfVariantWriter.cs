@@ -15,6 +15,7 @@ namespace Pepe.Logic
         private StreamWriter _writer;
         private readonly string _outputFilePath;
         private readonly string _tmpFilePath;
+        private bool _isComplete;
 
         public VcfVariantWriter(string outputFile, int qscoreThreshold, List<string> headerLines = null)
         {
@@ -57,6 +58,11 @@ namespace Pepe.Logic
             _writer.WriteLine(variant);
         }
 
+        public void Complete()
+        {
+            _isComplete = true;
+        }
+
         public void Dispose()
         {
             if (_writer != null)
@@ -64,6 +70,12 @@ namespace Pepe.Logic
                 _writer.Close();
                 _writer.Dispose();
                 _writer = null;
+
+                if (!_isComplete)
+                {
+                    File.Delete(_tmpFilePath);
+                    return;
+                }
 
                 if (File.Exists(_outputFilePath))
                 {
