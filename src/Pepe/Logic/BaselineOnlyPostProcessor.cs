@@ -38,17 +38,17 @@ namespace Pepe.Logic
                     if (!variant.IsReferenceCall())
                     {
                         var qscore = _calculator.Calculate(variant);
-                        variant.AddField("AQ", qscore.ToString("0.000"));
+                        variant.AddField(PostProcessorConstant.QualInfoField, qscore.ToString("0.000"));
 
                         if (qscore < _config.QscoreThreshold)
                         {
-                            if (variant.Filters == "PASS")
+                            if (variant.Filters == PostProcessorConstant.PassFilter)
                             {
-                                variant.Filters = "LowAQ";
+                                variant.Filters = PostProcessorConstant.LowQualFilter;
                             }
                             else
                             {
-                                variant.Filters += string.Format(";{0}", "LowAQ");
+                                variant.Filters += string.Format(";{0}", PostProcessorConstant.LowQualFilter);
                             }
                         }
                     }
