@@ -133,12 +133,12 @@ namespace Pepe
             ValidationHelper.VerifyRange(QscoreThreshold, 0, int.MaxValue, "Baseline qscore threshold");
             ValidationHelper.VerifyRange(PriorsCrossFamilySupportThreshold, 0, int.MaxValue, "Priors ross family support threshold");
             ValidationHelper.VerifyRange(DenovoCrossFamilySupportThreshold, 0, int.MaxValue, "Denovo cross family support threshold");
-            ValidationHelper.VerifyRange((float)TotalFamilySupportThreshold, 0f, (float)int.MaxValue, "Total family support threshold");
-            ValidationHelper.VerifyRange(WeightedScoreThreshold, 0f, (float)int.MaxValue, "Weighted score threshold");
-            ValidationHelper.VerifyRange(WeightedScoreFactors[0], 0f, (float)int.MaxValue, "Weighted score factor");
-            ValidationHelper.VerifyRange(WeightedScoreFactors[1], 0f, (float)int.MaxValue, "Weighted score factor");
-            ValidationHelper.VerifyRange(WeightedScoreFactors[2], 0f, (float)int.MaxValue, "Weighted score factor");
-            ValidationHelper.VerifyRange(WeightedScoreFactors[3], 0f, (float)int.MaxValue, "Weighted score factor");
+            ValidationHelper.VerifyRange(TotalFamilySupportThreshold, 0f, int.MaxValue, "Total family support threshold");
+            ValidationHelper.VerifyRange(WeightedScoreThreshold, 0f, int.MaxValue, "Weighted score threshold");
+            ValidationHelper.VerifyRange(WeightedScoreFactors[0], 0f, int.MaxValue, "Weighted score factor");
+            ValidationHelper.VerifyRange(WeightedScoreFactors[1], 0f, int.MaxValue, "Weighted score factor");
+            ValidationHelper.VerifyRange(WeightedScoreFactors[2], 0f, int.MaxValue, "Weighted score factor");
+            ValidationHelper.VerifyRange(WeightedScoreFactors[3], 0f, int.MaxValue, "Weighted score factor");
             ValidationHelper.VerifyRange(BaselineNeighborhoodSize, 0, 10, "Baseline neighborhood size");
 
             var numCpu = Environment.ProcessorCount;

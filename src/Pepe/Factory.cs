@@ -33,7 +33,7 @@ namespace Pepe
 
         public IPostProcessor CreatePostProcessor(string vcfFile, string outputVcfFile)
         {
-            var headerLines = new List<string>();
+            List<string> headerLines;
 
             using (var vcfReader = new VcfReader(vcfFile, true, false))
             {

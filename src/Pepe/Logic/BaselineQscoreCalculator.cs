@@ -96,9 +96,8 @@ namespace Pepe.Logic
         /// </summary>
         public double Calculate(VcfVariant variant)
         {
-            float[] neighborhoodBaselines;
-            neighborhoodBaselines = GetBaselineForNeighborhood(variant.ReferenceName, variant.ReferencePosition);
-            return GetBaselineQscore((float) variant.GetFrequency(), neighborhoodBaselines, _method);
+            float[] neighborhoodBaselines = GetBaselineForNeighborhood(variant.ReferenceName, variant.ReferencePosition);
+            return GetBaselineQscore(variant.GetFrequency(), neighborhoodBaselines, _method);
         }
 
         public static double GetBaselineQscore(float variantFrequency, float[] baselines, BaselineMethod method)
@@ -264,7 +263,7 @@ namespace Pepe.Logic
 
         private static Dictionary<double, RankStats> GetRanks(List<double> values)
         {
-            var tieGroupedIts = (from x in values orderby x group x by x into g select new RankStats { Key = g.Key, Count = g.Count<double>() });
+            var tieGroupedIts = (from x in values orderby x group x by x into g select new RankStats { Key = g.Key, Count = g.Count() });
             var precedingTie = new Dictionary<double, RankStats>();
             int index = 0;
             foreach (RankStats tie in tieGroupedIts)
