@@ -54,7 +54,7 @@ namespace Pepe
                         DenovoCrossFamilySupportThreshold = _options.DenovoCrossFamilySupportThreshold,
                         PriorsCrossFamilySupportThreshold = _options.PriorsCrossFamilySupportThreshold,
                         TotalFamilySupportThreshold = _options.TotalFamilySupportThreshold,
-                        WeightedScoreThrehold = _options.WeightedScoreThreshold,
+                        WeightedScoreThreshold = _options.WeightedScoreThreshold,
                         WeightedScoreFactors = _options.WeightedScoreFactors
                     }, 
                     _calculator,

@@ -263,10 +263,10 @@ namespace Pepe.Logic
 
         private static Dictionary<double, RankStats> GetRanks(List<double> values)
         {
-            var tieGroupedIts = (from x in values orderby x group x by x into g select new RankStats { Key = g.Key, Count = g.Count() });
-            var precedingTie = new Dictionary<double, RankStats>();
+            var tieGroups = (from x in values orderby x group x by x into g select new RankStats { Key = g.Key, Count = g.Count() });
+            var ranksByValue = new Dictionary<double, RankStats>();
             int index = 0;
-            foreach (RankStats tie in tieGroupedIts)
+            foreach (RankStats tie in tieGroups)
             {
                 int tieCount = tie.Count;
                 int sum = 0;
@@ -276,9 +276,9 @@ namespace Pepe.Logic
                 }
 
                 tie.Rank = (sum / (float)tieCount);
-                precedingTie.Add(tie.Key, tie);
+                ranksByValue.Add(tie.Key, tie);
             }
-            return precedingTie;
+            return ranksByValue;
         }
     }
 }

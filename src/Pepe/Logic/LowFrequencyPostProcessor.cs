@@ -74,7 +74,7 @@ namespace Pepe.Logic
                         }
                         else if (IsPrior(variant))
                         {
-                            if (GetWeightedScore(umiStatistics) < _config.WeightedScoreThrehold) { variant.Filters = LowSupport; }
+                            if (GetWeightedScore(umiStatistics) < _config.WeightedScoreThreshold) { variant.Filters = LowSupport; }
                             else
                             {
                                 if ((umiStatistics.Sum() < _config.TotalFamilySupportThreshold) &&

@@ -10,7 +10,7 @@ namespace Pepe.Logic
         public int PriorsCrossFamilySupportThreshold { get; set; }
         public int DenovoCrossFamilySupportThreshold { get; set; }
         public int TotalFamilySupportThreshold { get; set; }
-        public float WeightedScoreThrehold { get; set; }
+        public float WeightedScoreThreshold { get; set; }
         public float[] WeightedScoreFactors { get; set; }
     }
 }
